@@ -14,15 +14,15 @@ namespace MIROLIX.SCD.DataAccess
         /// <summary>
         /// Query SP
         /// </summary>
-        private const string spSelectAll = "";
+        private const string spSelectAll = "spscd_EntityDefinition_SelectAll";
         /// <summary>
         /// Query SP
         /// </summary>
-        private const string spSelectOne = "";
+        private const string spSelectOne = "spscd_EntityDefinition_SelectOne";
         /// <summary>
         /// Query SP
         /// </summary>
-        private const string spDeleteOne = "";
+        private const string spDeleteOne = "spscd_EntityDefinition_DeleteOne";
         /// <summary>
         /// Query SP
         /// </summary>
@@ -70,8 +70,6 @@ namespace MIROLIX.SCD.DataAccess
                         connection.Open();
                         try
                         {
-                            // With an empty procedure name the command cannot run, so this method
-                            // always ends in the catch, sets an error Result and returns null.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectAll);
                             IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
@@ -166,8 +164,6 @@ namespace MIROLIX.SCD.DataAccess
                         connection.Open();
                         try
                         {
-                            // spSelectOne is empty, so this call fails like SelectAll and the
-                            // method returns null with an error Result.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectOne, codigo);
                             IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
@@ -300,8 +296,6 @@ namespace MIROLIX.SCD.DataAccess
                         connection.Open();
                         try
                         {
-                            // spDeleteOne is empty, so this call always fails and the method
-                            // returns false.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spDeleteOne, id);
                             wdba.Database.ExecuteNonQuery(dbCommand); // Código SP
                             this.Result = new FluxResult(className);
