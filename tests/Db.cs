@@ -1,0 +1,36 @@
+namespace MIROLIX.SCD.DataAccess.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.Linq;
+
+    /// <summary>
+    /// Fresh ids, and SQL run straight in MariaDB for rows that the library has no call to write.
+    /// </summary>
+    internal static class Db
+    {
+        public static string NewId()
+        {
+            return Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
+        public static void Execute(string sql)
+        {
+            var start = new ProcessStartInfo("mariadb", new[] { "CoreConnection", "-e", sql }) { RedirectStandardError = true };
+            using (Process process = Process.Start(start))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException(error);
+                }
+            }
+        }
+
+        public static string[] Column(System.Data.DataTable table, string column)
+        {
+            return table.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToString(r[column])).ToArray();
+        }
+    }
+}
