@@ -55,14 +55,12 @@ namespace MIROLIX.SCD.DataAccess.Tests
         }
 
         [Fact]
-        public void AFailingProcedureReturnsFalseWithTheSqlExceptionInResult()
+        public void AnEntityDefinitionWithoutIdFailsToUpdateWithTheSqlExceptionInResult()
         {
-            var properties = new PropertyDefinition();
-            SCDPropertyDefinition property = NewProperty("Duplicada");
-            Assert.True(properties.InsertOne(property));
+            var entities = new EntityDefinition();
 
-            Assert.False(properties.InsertOne(property));
-            Assert.IsType<SqlException>(properties.Result.Exception);
+            Assert.False(entities.UpdateOne(NewEntity(Db.NewId(), Db.NewId(), 1)));
+            Assert.IsType<SqlException>(entities.Result.Exception);
         }
 
         [Fact]
