@@ -264,14 +264,7 @@ namespace SqlServer
                     {
                         Type[] types = Enumerable.Range(0, reader.FieldCount).Select(reader.GetFieldType).ToArray();
                         string[] columns = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToArray();
-                        List<object[]> rows = new List<object[]>();
-                        while (reader.Read())
-                        {
-                            object[] row = new object[reader.FieldCount];
-                            reader.GetValues(row);
-                            rows.Add(row);
-                        }
-                        w.ResultSet(columns, types, rows);
+                        w.ResultSet(columns, types, Rows(reader));
                     }
                 }
                 while (reader.NextResult());
@@ -323,15 +316,23 @@ namespace SqlServer
                 + " WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION",
                 this.mariaDb);
             command.Parameters.AddWithValue("@name", procedure);
-            List<object[]> rows = new List<object[]>();
             using (MySqlDataReader reader = command.ExecuteReader())
             {
-                while (reader.Read())
-                {
-                    object[] row = new object[4];
-                    reader.GetValues(row);
-                    rows.Add(row);
-                }
+                return Rows(reader);
+            }
+        }
+
+        /// <summary>
+        /// The rows of the reader's current result set.
+        /// </summary>
+        private static List<object[]> Rows(MySqlDataReader reader)
+        {
+            List<object[]> rows = new List<object[]>();
+            while (reader.Read())
+            {
+                object[] row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
             }
             return rows;
         }
