@@ -122,7 +122,7 @@ namespace MIROLIX.SCD.DataAccess
                         // method is tied to SQL Server and runs outside the Data Access
                         // Application Block. The outer connection is never opened and only
                         // supplies the string.
-                        SqlConnection cnn2 = new SqlConnection();
+                        using SqlConnection cnn2 = new SqlConnection();
                         cnn2.ConnectionString = cnn.ConnectionString;
                         cnn2.Open();
 
@@ -152,8 +152,8 @@ namespace MIROLIX.SCD.DataAccess
                         dsSet = new System.Data.DataSet();
                         adapter.Fill(dsSet);
                         Result = new FluxResult(className);
-                        // Close is reached only on success. If Fill throws, cnn2 is left for
-                        // garbage collection because it is not inside a using block.
+                        // Close is reached only on success. If Fill throws, the using declaration
+                        // still closes cnn2 as the exception leaves this block.
                         cnn2.Close();
                     }
                     catch (Exception e)
@@ -218,7 +218,7 @@ namespace MIROLIX.SCD.DataAccess
                 {
                     try
                     {
-                        SqlConnection cnn2 = new SqlConnection();
+                        using SqlConnection cnn2 = new SqlConnection();
                         cnn2.ConnectionString = cnn.ConnectionString;
                         cnn2.Open();
 
@@ -291,7 +291,7 @@ namespace MIROLIX.SCD.DataAccess
                 {
                     try
                     {
-                        SqlConnection cnn2 = new SqlConnection();
+                        using SqlConnection cnn2 = new SqlConnection();
                         cnn2.ConnectionString = cnn.ConnectionString;
                         cnn2.Open();
 
@@ -363,7 +363,7 @@ namespace MIROLIX.SCD.DataAccess
                 {
                     try
                     {
-                        SqlConnection cnn2 = new SqlConnection();
+                        using SqlConnection cnn2 = new SqlConnection();
                         cnn2.ConnectionString = cnn.ConnectionString;
                         cnn2.Open();
 

@@ -1,3 +1,6 @@
+// One test at a time, so the stand-in's sessions that a test counts are its own.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MIROLIX.SCD.DataAccess.Tests
 {
     using System;
@@ -163,6 +166,27 @@ namespace MIROLIX.SCD.DataAccess.Tests
             Assert.Null(materializer.SelectAllWhereJOIN(Page("Name", "asc", 0, 10), null, badJoin));
             Assert.Null(new ContainerFunctions().SelectDataFromContainer(data.People, ContainerMaterializer.SerializeObjectToXML(Where("Nope", "=", "x"))));
             Assert.NotNull(new Container().SelectAll());
+        }
+
+        [Fact]
+        public void FailedPageReadsGiveTheirConnectionBackToThePool()
+        {
+            var materializer = new ContainerMaterializer();
+            var join = new Dictionary<string, Dictionary<string, string>>();
+            var joinV2 = new Dictionary<string, Dictionary<string, object>>();
+            const string sessions = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = 'scd'";
+            Assert.Null(materializer.SelectAll(Page("Name", "sideways", 0, 10)));
+            string before = Db.Execute(sessions);
+
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.Null(materializer.SelectAll(Page("Name", "sideways", 0, 10)));
+                Assert.Null(materializer.SelectAllWhere(Page("Name", "sideways", 0, 10), null));
+                Assert.Null(materializer.SelectAllWhereJOIN(Page("Name", "sideways", 0, 10), null, join));
+                Assert.Null(materializer.SelectAllWhereJOINV2(Page("Name", "sideways", 0, 10), null, joinV2));
+            }
+
+            Assert.Equal(before, Db.Execute(sessions));
         }
 
         [Fact]

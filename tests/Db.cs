@@ -5,7 +5,7 @@ namespace MIROLIX.SCD.DataAccess.Tests
     using System.Linq;
 
     /// <summary>
-    /// Fresh ids, and SQL run straight in MariaDB for rows that the library has no call to write.
+    /// Fresh ids, and SQL run straight in MariaDB: rows that the library has no call to write, and the stand-in's sessions.
     /// </summary>
     internal static class Db
     {
@@ -14,17 +14,19 @@ namespace MIROLIX.SCD.DataAccess.Tests
             return Guid.NewGuid().ToString("N").Substring(0, 12);
         }
 
-        public static void Execute(string sql)
+        public static string Execute(string sql)
         {
-            var start = new ProcessStartInfo("mariadb", new[] { "CoreConnection", "-e", sql }) { RedirectStandardError = true };
+            var start = new ProcessStartInfo("mariadb", new[] { "CoreConnection", "-N", "-e", sql }) { RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process process = Process.Start(start))
             {
+                string output = process.StandardOutput.ReadToEnd();
                 string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
                     throw new InvalidOperationException(error);
                 }
+                return output.Trim();
             }
         }
 
