@@ -85,7 +85,7 @@ namespace MIROLIX.SCD.DataAccess
                             // The whole result set is loaded into a DataTable before the method
                             // returns.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectAll);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();
@@ -131,7 +131,7 @@ namespace MIROLIX.SCD.DataAccess
                             // codigo is the single positional argument of the select-one
                             // procedure.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectOne, codigo);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();
@@ -176,7 +176,7 @@ namespace MIROLIX.SCD.DataAccess
                         {
                             // Looks the container up by code name rather than by id.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectByCodeName, codeName);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();

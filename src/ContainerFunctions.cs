@@ -52,7 +52,7 @@ namespace MIROLIX.SCD.DataAccess
                             // Arguments bind by position to the procedure's discovered parameters,
                             // so containerCodeName must come first and condition second.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectDataFromContainer, containerCodeName, condition);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();

@@ -79,7 +79,7 @@ namespace MIROLIX.SCD.DataAccess
 
                         dtTable = new System.Data.DataTable();
                         // Load consumes the whole reader. If it throws, the outer catch reports it
-                        // and the reader is never closed here.
+                        // and the finally block closes the reader.
                         dtTable.Load(dr);
                         dr.Close();
 
@@ -92,6 +92,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
                 }
             }

@@ -71,10 +71,10 @@ namespace MIROLIX.SCD.DataAccess
                         try
                         {
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectAll);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             // Load consumes the whole reader before it is closed; if Load throws,
-                            // the reader is never closed here.
+                            // the using declaration closes the reader.
                             dt.Load(reader);
                             reader.Close();
                             this.Result = new FluxResult(className);
@@ -121,7 +121,7 @@ namespace MIROLIX.SCD.DataAccess
                             // IdContainer is passed as a string and bound by position, so its
                             // format must be one the procedure accepts.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectByIdContainer, IdContainer);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();
@@ -165,7 +165,7 @@ namespace MIROLIX.SCD.DataAccess
                         try
                         {
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectOne, codigo);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();

@@ -48,7 +48,7 @@ namespace MIROLIX.SCD.DataAccess
                             // Takes no arguments; the whole result set is loaded into memory at
                             // once.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectAll);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();

@@ -49,7 +49,7 @@ namespace MIROLIX.SCD.DataAccess
                         {
                             // IdReport is bound by position as the procedure's only argument.
                             DbCommand dbCommand = wdba.Database.GetStoredProcCommand(spSelectHistoryByReport, IdReport);
-                            IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
+                            using IDataReader reader = wdba.Database.ExecuteReader(dbCommand); // Código SP
                             dt = new DataTable();
                             dt.Load(reader);
                             reader.Close();

@@ -75,8 +75,8 @@ namespace MIROLIX.SCD.DataAccess
 
                         dtTable = new System.Data.DataTable();
                         dtTable.Load(dr);
-                        // Reached only if Load succeeds. On an exception the reader stays open
-                        // until it is collected.
+                        // Reached only if Load succeeds. On an exception the finally block closes
+                        // the reader.
                         dr.Close();
 
                         Result = new FluxResult(className);
@@ -88,6 +88,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }
@@ -146,6 +147,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }
@@ -201,6 +203,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }

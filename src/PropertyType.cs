@@ -66,8 +66,8 @@ namespace MIROLIX.SCD.DataAccess
 
                         dtTable = new System.Data.DataTable();
                         dtTable.Load(dr);
-                        // The reader is closed only after a successful Load. If Load fails, the
-                        // outer catch reports it and returns null.
+                        // If Load fails, the outer catch reports it and returns null, and the
+                        // finally block closes the reader.
                         dr.Close();
                         
                         Result = new FluxResult(className);
@@ -79,6 +79,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }
@@ -134,6 +135,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }

@@ -78,6 +78,7 @@ namespace MIROLIX.SCD.DataAccess
                     }
                     finally
                     {
+                        if (dr != null) dr.Close();
                     }
 
                 }
