@@ -172,18 +172,19 @@ namespace MIROLIX.SCD.DataAccess.Tests
         public void FailedPageReadsGiveTheirConnectionBackToThePool()
         {
             var materializer = new ContainerMaterializer();
+            DataTableModels badDirection = Page("Name", "sideways", 0, 10);
             var join = new Dictionary<string, Dictionary<string, string>>();
             var joinV2 = new Dictionary<string, Dictionary<string, object>>();
             const string sessions = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = 'scd'";
-            Assert.Null(materializer.SelectAll(Page("Name", "sideways", 0, 10)));
+            Assert.Null(materializer.SelectAll(badDirection));
             string before = Db.Execute(sessions);
 
             for (int i = 0; i < 4; i++)
             {
-                Assert.Null(materializer.SelectAll(Page("Name", "sideways", 0, 10)));
-                Assert.Null(materializer.SelectAllWhere(Page("Name", "sideways", 0, 10), null));
-                Assert.Null(materializer.SelectAllWhereJOIN(Page("Name", "sideways", 0, 10), null, join));
-                Assert.Null(materializer.SelectAllWhereJOINV2(Page("Name", "sideways", 0, 10), null, joinV2));
+                Assert.Null(materializer.SelectAll(badDirection));
+                Assert.Null(materializer.SelectAllWhere(badDirection, null));
+                Assert.Null(materializer.SelectAllWhereJOIN(badDirection, null, join));
+                Assert.Null(materializer.SelectAllWhereJOINV2(badDirection, null, joinV2));
             }
 
             Assert.Equal(before, Db.Execute(sessions));
