@@ -192,11 +192,7 @@ namespace MIROLIX.SCD.DataAccess
         /// </summary>
         public static string SerializeObjectToXML(object toSerialize, JsonSerializerSettings jsonSettings, string rootNode = "SCD")
         {
-            string _xml = null;
-
-            _xml = MIROLIX.Flux.Core.SerializeObjectToXML(toSerialize, jsonSettings, rootNode);
-
-            return _xml;
+            return MIROLIX.Flux.Core.SerializeObjectToXML(toSerialize, jsonSettings, rootNode);
         }
 
         /// <param name="whereValues">
